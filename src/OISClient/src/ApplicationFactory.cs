@@ -1,0 +1,19 @@
+using Micros.PosCore.Extensibility;
+using EOSS2;
+
+
+namespace EOSS2
+{
+    public class ApplicationFactory : IExtensibilityAssemblyFactory
+    {        
+        public ExtensibilityAssemblyBase Create(IExecutionContext context)
+        {
+            return new Application(context);            
+        }
+
+        public void Destroy(ExtensibilityAssemblyBase app)
+        {
+            app.Destroy();
+        }
+    }
+}
