@@ -503,9 +503,9 @@ namespace EOSS2
         {
             try
             {
-                if (OpsContext.CheckActive)
+                if (!OpsContext.CheckActive)
                 {
-                    OpsContext.ShowError(T.S.Get("NOT_ALLOWED_IN_TRANSACTION"));
+                    OpsContext.ShowError(T.S.Get("OPEN_CHECK_REQUIRED"));
                     return;
                 }
 
