@@ -2,7 +2,6 @@
 // the PosCore types that the extension calls, written from its callers. Not the maker's code.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text.Json.Serialization;
 using Micros.PosCore.Extensibility.DataStore.DbRecords;
 
