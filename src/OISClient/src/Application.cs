@@ -1,4 +1,3 @@
-using EOSS2;
 using Micros.Ops;
 using Micros.Ops.Extensibility;
 using Micros.PosCore.Extensibility;

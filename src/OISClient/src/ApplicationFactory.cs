@@ -1,5 +1,4 @@
 using Micros.PosCore.Extensibility;
-using EOSS2;
 
 
 namespace EOSS2
