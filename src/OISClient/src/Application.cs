@@ -270,14 +270,14 @@ namespace EOSS2
                 }
                 string[] ordertypes = ma.Get("OrderTypeFilter", string.Empty).Split(':');
                 var lotypes = new List<int>();
-                int offset;
+                int orderTypeNumber;
                 foreach (var otype in ordertypes)
                 {
-                    if (int.TryParse(otype, out offset))
+                    if (int.TryParse(otype, out orderTypeNumber))
                     {
-                        if (offset > 0)
+                        if (orderTypeNumber > 0)
                         {
-                            lotypes.Add(offset);
+                            lotypes.Add(orderTypeNumber);
                         }
                     }
                 }
@@ -382,14 +382,14 @@ namespace EOSS2
 
                 string[] ordertypes = ma.Get("OrderTypeFilter", string.Empty).Split(':');
                 var lotypes = new List<int>();
-                int offset;
+                int orderTypeNumber;
                 foreach (var otype in ordertypes)
                 {
-                    if (int.TryParse(otype, out offset))
+                    if (int.TryParse(otype, out orderTypeNumber))
                     {
-                        if (offset > 0)
+                        if (orderTypeNumber > 0)
                         {
-                            lotypes.Add(offset);
+                            lotypes.Add(orderTypeNumber);
                         }
                     }
                 }
