@@ -24,7 +24,7 @@ namespace EOSS2
             AC = new ApplicationContent(OpsExtensibilityEnvironment);
             T = AC.CreateLanguageCollection("OISClientText", String.Empty);
 
-            OpsDatabaseTablesChangedEvent += new OpsDatabaseTablesChangedEventDelegate(Application_OpsDatabaseTablesChangedEvent);
+            OpsDatabaseTablesChangedEvent += Application_OpsDatabaseTablesChangedEvent;
             OpsSignOutPreviewEvent += Application_OpsSignOutPreviewEvent;
         }
 

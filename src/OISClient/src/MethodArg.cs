@@ -26,9 +26,7 @@ namespace EOSS2
         private void Parse(string args)
         {
             _kvpairs.Clear();
-            var argstr = Convert.ToString(args);
-
-            string[] pairs = argstr.Split(',');
+            string[] pairs = args.Split(',');
             if (pairs != null)
             {
                 foreach (var pair in pairs)

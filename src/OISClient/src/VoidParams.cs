@@ -30,12 +30,11 @@ namespace EOSS2
 
         public bool Contains(int value)
         {
-            return _isAll ? true : _objectNumberList.Contains(value);
+            return _isAll || _objectNumberList.Contains(value);
         }
         private void Parse(string args)
         {
-            var argstr = Convert.ToString(args);
-            string[] parts = argstr.Split(':');
+            string[] parts = args.Split(':');
             if (parts != null)
             {
                 for (int i = 0; i < parts.Length; i++)
